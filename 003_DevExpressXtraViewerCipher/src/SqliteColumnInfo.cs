@@ -1,0 +1,12 @@
+namespace DevExpress.XtraViewer.Cipher
+{
+    public class SqliteColumnInfo
+    {
+        public int cid { get; set; }
+        public string name { get; set; }
+        public string type { get; set; }
+        public int notnull { get; set; }
+        public string dflt_value { get; set; }
+        public int pk { get; set; }
+    }
+}
