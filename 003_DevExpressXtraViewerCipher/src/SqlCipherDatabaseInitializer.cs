@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Microsoft.Data.Sqlite;
 
 namespace DevExpress.XtraViewer.Cipher
 {
@@ -27,8 +26,8 @@ namespace DevExpress.XtraViewer.Cipher
             {
                 EncryptPlainDatabase(dbPath, password);
 
-                // The state is checked again after rekeying, so a rekey that silently did nothing
-                // is reported as an error.
+                // The state is checked again after encrypting, so an export that silently did
+                // nothing is reported as an error.
                 var newState = SqlCipherChecker.CheckState(dbPath, password);
                 if (newState != SqlCipherDbState.EncryptedWithPassword)
                     throw new Exception("Mã hóa database không thành công.");
@@ -41,27 +40,11 @@ namespace DevExpress.XtraViewer.Cipher
 
         private static void EncryptPlainDatabase(string dbPath, string password)
         {
-            using (var conn = new SqliteConnection($"Data Source={dbPath}"))
-            {
-                conn.Open();
-
-                using (var cmd = conn.CreateCommand())
-                {
-                    // The rekey runs on a plain connection that was opened without a key. Doubling
-                    // the single quotes keeps the password inside the SQL string literal.
-                    cmd.CommandText = $"PRAGMA rekey = '{EscapeSql(password)}';";
-                    cmd.ExecuteNonQuery();
-                }
-            }
-        }
-
-        /// <summary>
-        /// Doubles single quotes so the value stays inside a single-quoted SQL literal. For
-        /// example, it's becomes it''s. A null value becomes an empty literal.
-        /// </summary>
-        private static string EscapeSql(string value)
-        {
-            return (value ?? string.Empty).Replace("'", "''");
+            // SQLCipher's rekey does nothing on a database that was never keyed, so the plain file
+            // is exported into an encrypted copy that then replaces the original.
+            var encryptedPath = dbPath + ".encrypting";
+            SqlCipherExportHelper.CreateCipherDbFromPlainDb(dbPath, encryptedPath, password);
+            File.Move(encryptedPath, dbPath, true);
         }
     }
 }

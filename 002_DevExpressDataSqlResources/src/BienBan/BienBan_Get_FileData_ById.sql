@@ -1,0 +1,1 @@
+SELECT FileData FROM BienBan WHERE Id = @Id;

@@ -1,0 +1,1 @@
+UPDATE BienBan SET FileData = @FileData WHERE Id = @Id;

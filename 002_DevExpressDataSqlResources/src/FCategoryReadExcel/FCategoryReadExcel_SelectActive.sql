@@ -1,0 +1,1 @@
+SELECT * FROM FCategoryReadExcel WHERE IsActive = 1;

@@ -1,0 +1,1 @@
+SELECT * FROM FCodeMapping WHERE CategoryCode = @CategoryCode AND SourceCode = @SourceCode;

@@ -1,0 +1,2 @@
+INSERT OR REPLACE INTO FCodeMapping (CategoryCode, SourceCode, TargetCode)
+VALUES (@CategoryCode, @SourceCode, @TargetCode);

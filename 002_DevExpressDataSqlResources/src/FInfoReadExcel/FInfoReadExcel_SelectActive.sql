@@ -1,0 +1,1 @@
+SELECT * FROM FInfoReadExcel WHERE IsActive = 1;

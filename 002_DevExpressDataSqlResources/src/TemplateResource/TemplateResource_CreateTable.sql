@@ -1,0 +1,8 @@
+CREATE TABLE IF NOT EXISTS TemplateResource (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Code TEXT NOT NULL UNIQUE,
+    GroupCode TEXT,
+    Name TEXT,
+    Content BLOB,
+    IsActive INTEGER NOT NULL DEFAULT 1
+);

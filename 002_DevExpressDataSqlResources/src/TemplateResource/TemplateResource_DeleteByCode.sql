@@ -1,0 +1,1 @@
+DELETE FROM TemplateResource WHERE Code = @Code;

@@ -1,0 +1,1 @@
+SELECT * FROM TemplateResource WHERE IsActive = 1;

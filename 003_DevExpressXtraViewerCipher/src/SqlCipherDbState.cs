@@ -1,0 +1,9 @@
+namespace DevExpress.XtraViewer.Cipher
+{
+    public enum SqlCipherDbState
+    {
+        PlainDatabase,
+        EncryptedWithPassword,
+        CannotOpen
+    }
+}
