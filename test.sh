@@ -13,11 +13,14 @@ if [ ${#missing[@]} -gt 0 ]; then
 fi
 
 if [ -z "${DISPLAY:-}" ]; then
-    Xvfb :99 -nolisten tcp >/dev/null 2>&1 &
+    fifo=$(mktemp -u)
+    mkfifo "$fifo"
+    Xvfb -displayfd 3 -nolisten tcp 3>"$fifo" >/dev/null 2>&1 &
     xvfb=$!
-    trap 'kill $xvfb' EXIT
-    export DISPLAY=:99
-    sleep 1
+    trap 'kill $xvfb 2>/dev/null || true' EXIT
+    read -r display <"$fifo"
+    rm "$fifo"
+    export DISPLAY=":$display"
 fi
 export PATH="$PWD/stubs:$PATH"
 
