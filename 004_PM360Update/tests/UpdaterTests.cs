@@ -15,7 +15,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Runs the updater through its own entry point, against an HttpListener on 127.0.0.1 that serves
-// Files slowly enough for the progress to be seen; message boxes are answered from a timer.
+// files slowly enough for the progress to be seen; message boxes are answered from a timer.
 public class UpdaterTests : IDisposable
 {
     private static readonly string TempRoot = Path.Combine(Path.GetTempPath(), "PM360_Update");
