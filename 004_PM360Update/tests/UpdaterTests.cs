@@ -104,6 +104,21 @@ public class UpdaterTests : IDisposable
         }
     }
 
+    /// <summary>
+    /// Runs action once, outside the timer's tick, as soon as the download has made progress.
+    /// </summary>
+    private static Action<Form> OnceDownloading(Action<Form> action)
+    {
+        var done = false;
+        return form =>
+        {
+            if (done || Find<ProgressBar>(form, "progressBar1").Value == 0)
+                return;
+            done = true;
+            form.BeginInvoke((MethodInvoker)(() => action(form)));
+        };
+    }
+
     private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 
     /// <summary>
@@ -193,19 +208,12 @@ public class UpdaterTests : IDisposable
         var link = typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance);
         var watch = Stopwatch.StartNew();
 
-        RunUpdater(new[] { _baseUrl + "big.exe" }, form =>
+        RunUpdater(new[] { _baseUrl + "big.exe" }, OnceDownloading(form =>
         {
-            if (Find<ProgressBar>(form, "progressBar1").Value > 0)
-            {
-                var cancel = Find<LinkLabel>(form, "lnkCancel");
-                link.Invoke(cancel, new object[] { new LinkLabelLinkClickedEventArgs(cancel.Links[0]) });
-            }
-        });
-        RunUpdater(new[] { _baseUrl + "big.exe" }, form =>
-        {
-            if (Find<ProgressBar>(form, "progressBar1").Value > 0)
-                form.Close();
-        }, DialogResult.Yes);
+            var cancel = Find<LinkLabel>(form, "lnkCancel");
+            link.Invoke(cancel, new object[] { new LinkLabelLinkClickedEventArgs(cancel.Links[0]) });
+        }));
+        RunUpdater(new[] { _baseUrl + "big.exe" }, OnceDownloading(form => form.Close()), DialogResult.Yes);
 
         Assert.Equal(new[] { "Bản cập nhật đang được tải. Bạn có muốn hủy không?" }, _messages);
         Assert.True(watch.ElapsedMilliseconds < 10000, watch.ElapsedMilliseconds + " ms");
