@@ -24,19 +24,13 @@ public class SqlCipherTests : IDisposable
         return path;
     }
 
+    /// <summary>
+    /// An empty password leaves the file plain.
+    /// </summary>
     private string CreatePlain(string name)
     {
-        var path = NewPath(name);
-        Directory.CreateDirectory(_dir);
-        using (var conn = new SqliteConnection($"Data Source={path}"))
-        {
-            conn.Open();
-            using (var cmd = conn.CreateCommand())
-            {
-                cmd.CommandText = "CREATE TABLE T (Id INTEGER PRIMARY KEY, Name TEXT); INSERT INTO T (Name) VALUES ('a'), ('b');";
-                cmd.ExecuteNonQuery();
-            }
-        }
+        var path = CreateEncrypted(name, "");
+        Assert.True(IsPlainFile(path));
         return path;
     }
 

@@ -113,7 +113,7 @@ namespace DevExpress.XtraEditors
             Fill();
         }
 
-        protected void Fill()
+        private void Fill()
         {
             _filling = true;
             BeginUpdate();
