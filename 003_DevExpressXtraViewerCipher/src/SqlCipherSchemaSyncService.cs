@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace DevExpress.XtraViewer.Cipher
 {
@@ -115,8 +116,8 @@ namespace DevExpress.XtraViewer.Cipher
                 if (col.pk == 1)
                     continue;
 
-                // The type, NOT NULL flag and default are copied from the source column's
-                // table_info row.
+                // The type, NOT NULL flag and a constant default are copied from the source
+                // column's table_info row.
                 var columnDefinition = BuildColumnDefinition(col);
 
                 _db.AddColumnIfMissing(
@@ -162,17 +163,29 @@ namespace DevExpress.XtraViewer.Cipher
 
                 // SQLite ALTER TABLE ADD COLUMN với NOT NULL cần DEFAULT nếu bảng có dữ liệu cũ.
                 // Bảng rỗng cũng vẫn nên có DEFAULT cho an toàn.
-                if (!string.IsNullOrWhiteSpace(col.dflt_value))
+                if (IsConstantDefault(col.dflt_value))
                     definition += " DEFAULT " + col.dflt_value;
                 else
                     definition += " DEFAULT " + GetDefaultValueByType(type);
             }
-            else if (!string.IsNullOrWhiteSpace(col.dflt_value))
+            else if (IsConstantDefault(col.dflt_value))
             {
                 definition += " DEFAULT " + col.dflt_value;
             }
 
             return definition;
+        }
+
+        /// <summary>
+        /// ADD COLUMN takes no CURRENT_TIME, CURRENT_DATE, CURRENT_TIMESTAMP or expression as a
+        /// default (table_info reports an expression without its parentheses), so only a number,
+        /// a bare word or a quoted literal is copied.
+        /// </summary>
+        private static bool IsConstantDefault(string value)
+        {
+            return !string.IsNullOrWhiteSpace(value)
+                && !value.StartsWith("CURRENT_", StringComparison.OrdinalIgnoreCase)
+                && Regex.IsMatch(value, @"^([+-]?[\w.]+|[Xx]?'([^']|'')*')$");
         }
 
         /// <summary>

@@ -185,17 +185,20 @@ public class SqlCipherTests : IDisposable
         {
             db.Execute("ALTER TABLE T ADD COLUMN Qty INTEGER NOT NULL DEFAULT 5; ALTER TABLE T ADD COLUMN Code VARCHAR NOT NULL DEFAULT ''; CREATE TABLE U (Id INTEGER PRIMARY KEY);");
             db.Attach(CreateEncrypted("target.db"), "target", Password);
+            db.Execute("CREATE TABLE V (Id INTEGER PRIMARY KEY, At TEXT DEFAULT CURRENT_TIMESTAMP, Day TEXT NOT NULL DEFAULT (date('now'))); CREATE TABLE target.V (Id INTEGER PRIMARY KEY);");
             var sync = new SqlCipherSchemaSyncService(db);
 
             Assert.Throws<ArgumentException>(() => sync.SyncMissingColumns("main", "target", new[] { "T", "a-b" }));
             Assert.False(db.ColumnExists("T", "Qty", "target"));
 
-            var results = sync.SyncMissingColumns("main", "target", new[] { "T", "U" });
+            var results = sync.SyncMissingColumns("main", "target", new[] { "T", "U", "V" });
             Assert.Equal(new[] { "INTEGER NOT NULL DEFAULT 5", "VARCHAR NOT NULL DEFAULT ''" },
                 results[0].AddedColumns.Select(x => x.ColumnDefinition));
             Assert.True(db.ColumnExists("T", "Code", "target"));
             Assert.False(results[1].Success);
             Assert.Equal("Bảng đích không tồn tại.", results[1].Message);
+            // ADD COLUMN refuses a non-constant default, so none is copied.
+            Assert.Equal(new[] { "TEXT", "TEXT NOT NULL DEFAULT ''" }, results[2].AddedColumns.Select(x => x.ColumnDefinition));
         }
     }
 
