@@ -1,9 +1,19 @@
 using Microsoft.Data.Sqlite;
+using System.Runtime.CompilerServices;
 
 namespace DevExpress.XtraViewer.Cipher
 {
     public static class SqlCipherChecker
     {
+        /// <summary>
+        /// These methods open their own connections, so SqlCipherDb's static constructor must
+        /// load the cipher library before the first of them.
+        /// </summary>
+        static SqlCipherChecker()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(SqlCipherDb).TypeHandle);
+        }
+
         /// <summary>
         /// Order matters here. A plain file would also pass the keyed open, so the unkeyed probe
         /// must run first to tell the two states apart.

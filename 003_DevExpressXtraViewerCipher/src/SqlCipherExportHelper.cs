@@ -1,11 +1,21 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Microsoft.Data.Sqlite;
 
 namespace DevExpress.XtraViewer.Cipher
 {
     public static class SqlCipherExportHelper
     {
+        /// <summary>
+        /// These methods open their own connections, so SqlCipherDb's static constructor must
+        /// load the cipher library before the first of them.
+        /// </summary>
+        static SqlCipherExportHelper()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(SqlCipherDb).TypeHandle);
+        }
+
         /// <summary>
         /// Decrypts the source file into a separate plain copy. With the default setting, any
         /// existing target is deleted first.
