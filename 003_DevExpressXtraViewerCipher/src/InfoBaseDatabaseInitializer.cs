@@ -84,25 +84,17 @@ namespace DevExpress.XtraViewer.Cipher
                 // Only these two tables are required here. FCodeMapping is not checked, so an
                 // older file without it still opens.
                 if (!db.TableExists("FCategoryReadExcel"))
-                {
-                    // The connection is disposed before throwing, because the caller never
-                    // receives the instance.
-                    db.Dispose();
                     throw new Exception("Database thiếu bảng FCategoryReadExcel.");
-                }
 
                 if (!db.TableExists("FInfoReadExcel"))
-                {
-                    db.Dispose();
                     throw new Exception("Database thiếu bảng FInfoReadExcel.");
-                }
 
                 db.Execute("PRAGMA query_only = ON;");
             }
             catch
             {
-                // Any failure after Open disposes the connection, because the caller never
-                // receives the instance.
+                // Any failure after Open, a missing table included, disposes the connection,
+                // because the caller never receives the instance.
                 db.Dispose();
                 throw;
             }
