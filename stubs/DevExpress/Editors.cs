@@ -1,4 +1,4 @@
-// Stand-in for the DevExpress editors that 001 derives from (see DevExpress.csproj).
+// Stand-in for the DevExpress editors that DevExpress.BaseControl derives from (see DevExpress.csproj).
 using System;
 using System.Drawing;
 using System.Linq;

@@ -1,5 +1,6 @@
-// Stand-in for the DevExpress view infos and painters that 001 registers: they draw nothing, and
-// for the namespaces that 001 names where no called type belongs (see DevExpress.csproj).
+// Stand-in for the DevExpress view infos and painters that DevExpress.BaseControl registers: they
+// draw nothing, and for the namespaces that DevExpress.BaseControl names where no called type
+// belongs (see DevExpress.csproj).
 namespace DevExpress.XtraEditors.ViewInfo
 {
     public class PopupContainerEditViewInfo
@@ -21,7 +22,7 @@ namespace DevExpress.XtraEditors.Drawing
 namespace DevExpress.Utils
 {
     /// <summary>
-    /// Only makes this namespace exist: 001 names it, but calls nothing in it.
+    /// Only makes this namespace exist: DevExpress.BaseControl names it, but calls nothing in it.
     /// </summary>
     public static class NamespaceMarker
     {
@@ -31,7 +32,7 @@ namespace DevExpress.Utils
 namespace DevExpress.Utils.Serializing
 {
     /// <summary>
-    /// Only makes this namespace exist: 001 names it, but calls nothing in it.
+    /// Only makes this namespace exist: DevExpress.BaseControl names it, but calls nothing in it.
     /// </summary>
     public static class NamespaceMarker
     {
@@ -41,7 +42,7 @@ namespace DevExpress.Utils.Serializing
 namespace DevExpress.XtraEditors.DXErrorProvider
 {
     /// <summary>
-    /// Only makes this namespace exist: 001 names it, but calls nothing in it.
+    /// Only makes this namespace exist: DevExpress.BaseControl names it, but calls nothing in it.
     /// </summary>
     public static class NamespaceMarker
     {
