@@ -25,7 +25,7 @@ namespace DevExpress.BaseControl
         {
             get { return base.Properties as RepositoryItemCustomEdit1; }
         }
-        public override string EditorTypeName { get { return "CustomCheckEdit"; } }
+        public override string EditorTypeName { get { return RepositoryItemCustomEdit1.CustomEditName; } }
         protected override PopupContainerControl CreatePopupCheckListControl()
         {
             var result = base.CreatePopupCheckListControl();

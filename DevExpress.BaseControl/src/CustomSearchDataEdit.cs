@@ -29,6 +29,6 @@ namespace DevExpress.BaseControl
             get { return base.Properties as RepositoryItemCustomSearchEdit; }
         }
 
-        public override string EditorTypeName { get { return "CustomSearchDataEdit"; } }
+        public override string EditorTypeName { get { return RepositoryItemCustomSearchEdit.CustomEditName; } }
     }
 }

@@ -1,3 +1,4 @@
+using DevExpress.Data.SqlResources;
 using System;
 using System.IO;
 
@@ -37,16 +38,16 @@ namespace DevExpress.XtraViewer.Cipher
                 {
                     try
                     {
-                        var assembly = DevExpress.Data.SqlResources.SqlResourceAssembly.Current;
+                        var assembly = SqlResourceAssembly.Current;
 
                         if (!hasCategory)
-                            db.ExecuteSqlResource(assembly, "FCategoryReadExcel.FCategoryReadExcel_CreateTable.sql", null, tx);
+                            db.ExecuteSqlResource(assembly, SqlScripts.FCategoryReadExcel.CreateTable, null, tx);
 
                         if (!hasInfo)
-                            db.ExecuteSqlResource(assembly, "FInfoReadExcel.FInfoReadExcel_CreateTable.sql", null, tx);
+                            db.ExecuteSqlResource(assembly, SqlScripts.FInfoReadExcel.CreateTable, null, tx);
 
                         if (!hasCodeMapping)
-                            db.ExecuteSqlResource(assembly, "FCodeMapping.FCodeMapping_CreateTable.sql", null, tx);
+                            db.ExecuteSqlResource(assembly, SqlScripts.FCodeMapping.CreateTable, null, tx);
 
                         // All three scripts commit together. If any script fails, the rollback
                         // leaves no partially created table set.
