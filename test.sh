@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 missing=()
 command -v mono >/dev/null || missing+=(mono-complete)
 command -v Xvfb >/dev/null || missing+=(xvfb)
-[ -e /usr/lib/x86_64-linux-gnu/libsqlcipher.so.0 ] || missing+=(libsqlcipher0)
+[ -e "/usr/lib/$(uname -m)-linux-gnu/libsqlcipher.so.0" ] || missing+=(libsqlcipher0)
 if [ ${#missing[@]} -gt 0 ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}"
